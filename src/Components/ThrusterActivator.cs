@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using System;
 using StressLevelZero.Interaction;
-using StressLevelZero.VRMK;
 using System.Collections.Generic;
 
 namespace QUATATIX.Thrusters
