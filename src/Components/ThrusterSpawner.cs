@@ -53,7 +53,7 @@ namespace QUATATIX.Thrusters
             _ghostThruster = GameObject.Instantiate(Main.instance.ghostThrusterObject);
             _ghostThruster.hideFlags = HideFlags.DontUnloadUnusedAsset;
             _ghostThruster.SetActive(false);
-            _mode = (SpawnerMode)_idx;
+            _mode = (SpawnerMode)_idx++;
         }
 
         void Start()
