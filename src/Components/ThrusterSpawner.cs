@@ -74,7 +74,10 @@ namespace QUATATIX.Thrusters
             {
                 ModeSelectAttached();
             }));
+        }
 
+        static ThrusterSpawner()
+        {
             OnThrusterSpawned += thruster =>
             {
                 Main.instance.activeThrusters?.Add(thruster);
