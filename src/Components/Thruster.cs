@@ -56,7 +56,8 @@ namespace QUATATIX.Thrusters
         {
             bool playerClose = Vector3.Distance(transform.position, Player.GetPlayerHead().transform.position) <= 25f;
             _fxGroup.SetActive(playerClose && active);
-            _ghostSelection.SetActive(selected);
+            if (!selected)
+                _ghostSelection.SetActive(false);
 
             if (active)
                 rb.AddForce(transform.forward * force, Main.instance.thrusterForceMode);

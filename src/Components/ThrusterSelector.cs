@@ -29,6 +29,7 @@ namespace QUATATIX.Thrusters
         void ThrusterSelectFX(Thruster thruster)
         {
             _selectionAudio.Play();
+            thruster.transform.Find("GhostThruster(Clone)").gameObject.SetActive(true);
         }
 
         public Thruster SelectThruster(Thruster thruster)
