@@ -22,9 +22,10 @@ public static class Program
     static GameObject _held;
     static readonly Dictionary<string, GameObject> _spawned = new Dictionary<string, GameObject>();
     static int _props;
-    static string _note;
 
     static MenuCategory menu => MenuManager.categories.First(c => c.name == "Thrusters");
+    static GameObject held => _held != null ? _held : throw new ArgumentException("nothing is held");
+    static GripEvents grip => (held.transform.Find("GRIP")?.Find("Eder22_gripPoint") ?? held.transform.Find("Grip")).GetComponent<GripEvents>();
 
     public static void Main()
     {
@@ -32,7 +33,8 @@ public static class Program
         string line;
         while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
             Console.Write(Do(line));
-        Quit();
+        _mod.OnApplicationQuit();
+        MelonPreferences.Save(PreferencesPath);
     }
 
     public static string Start()
@@ -43,39 +45,29 @@ public static class Program
         _mod = (MelonMod)Activator.CreateInstance(info.SystemType);
         _mod.OnApplicationStart();
         LoadScene();
-        return $"{info.Name} {info.Version} by {info.Author}\n"
-            + $"spawnables: {string.Join(", ", CustomItems.spawnables.Keys)}\n"
-            + $"spawn menu: {string.Join(", ", SpawnMenu.items.Select(i => i.title))}\n"
-            + $"pools: {string.Join(", ", SimplePoolManager.pools.Select(p => $"{p.Key} ({p.Value.size})"))}\n"
-            + $"menu {menu.name}: {string.Join(", ", menu.elements.Select(e => e.name))}\n";
-    }
-    public static void Quit()
-    {
-        _mod.OnApplicationQuit();
-        MelonPreferences.Save(PreferencesPath);
+        return $"{info.Name} {info.Version} by {info.Author}\nspawnables: {string.Join(", ", CustomItems.spawnables.Keys)}; "
+            + $"pools: {string.Join(", ", SimplePoolManager.pools.Keys)}\nspawn menu: {string.Join(", ", SpawnMenu.items.Select(i => i.title))}; "
+            + $"menu {menu.name}: {string.Join(", ", menu.elements.Keys)}\n";
     }
 
     // One action of the player, then one frame: what the player sees, or one line on what was wrong.
     public static string Do(string line)
     {
-        var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        if (words.Length == 0)
-            return "";
+        var args = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         Engine.played.Clear();
-        _note = "";
         try
         {
-            Act(words[0], words.Skip(1).ToArray(), string.Join(" ", words.Skip(1)));
+            var note = args.Length == 0 ? "" : Act(args[0], args.Skip(1).ToArray(), string.Join(" ", args.Skip(1)));
+            Frame();
+            return note + Show();
         }
         catch (ArgumentException e)
         {
             return e.Message + "\n";
         }
-        Frame();
-        return _note + Show();
     }
 
-    static void Act(string verb, string[] args, string rest)
+    static string Act(string verb, string[] args, string rest)
     {
         switch (verb)
         {
@@ -89,49 +81,38 @@ public static class Program
             case "spawn":
                 if (!SpawnMenu.items.Any(i => i.title == rest))
                     throw new ArgumentException($"the spawn menu has no {rest}");
-                LetGo();
                 Grip(_spawned[rest] = CustomItems.SpawnFromPool(rest, new Vector3(0, 1, 0), Quaternion.identity));
                 break;
             case "grip":
-                if (!_spawned.TryGetValue(rest, out var item) || item == null || !item.activeSelf)
-                    throw new ArgumentException($"no {rest} to grip");
-                LetGo();
-                Grip(item);
+                Grip(_spawned.GetValueOrDefault(rest) ?? throw new ArgumentException($"no {rest} to grip"));
                 break;
             case "drop":
-                Events(held).DetachEvent.Invoke();
+                grip.DetachEvent.Invoke();
                 _held = null;
                 break;
             case "aim":
-                var target = Point(args);
-                held.transform.rotation = Quaternion.LookRotation(target - held.transform.position);
+                held.transform.rotation = Quaternion.LookRotation(Point(args) - held.transform.position);
                 break;
             case "press":
-                Events(held).PrimaryButtonEventDown.Invoke();
-                Events(held).PrimaryButtonEvent.Invoke();
+                grip.PrimaryButtonEventDown.Invoke();
+                grip.PrimaryButtonEvent.Invoke();
                 break;
             case "release":
-                Events(held).PrimaryButtonEventUp.Invoke();
+                grip.PrimaryButtonEventUp.Invoke();
                 break;
             case "mode":
-                var modeSwitch = held.transform.Find("GRIP")?.Find("Selector_OnOff")
-                    ?? throw new ArgumentException("what is held has no mode switch");
+                var modeSwitch = held.transform.Find("GRIP")?.Find("Selector_OnOff") ?? throw new ArgumentException("no mode switch in hand");
                 modeSwitch.GetComponent<GripEvents>().AttachedEvent.Invoke();
                 break;
             case "menu":
-                var up = args.LastOrDefault() != "-";
-                var name = args.LastOrDefault() == "+" || !up ? string.Join(" ", args.SkipLast(1)) : rest;
-                var element = menu.elements.FirstOrDefault(e => e.name == name)
-                    ?? throw new ArgumentException($"the menu has no {name}");
-                element.Use(up);
-                _note = $"{element.name}: {element.value}\n";
-                break;
+                var use = menu.elements.GetValueOrDefault(rest.TrimEnd('+', '-', ' ')) ?? throw new ArgumentException($"the menu has no {rest}");
+                use(!rest.EndsWith("-"));
+                return $"menu: Thruster Force {QUATATIX.Thrusters.Main.instance.thrusterForce}, Force Mode {QUATATIX.Thrusters.Main.instance.thrusterForceMode}\n";
             case "head":
                 Player.GetPlayerHead().transform.position = Point(args);
                 break;
             case "frames":
-                if (args.Length != 1 || !int.TryParse(args[0], out var frames) || frames < 1)
-                    throw new ArgumentException("frames takes a count of one or more");
+                var frames = args.Length == 1 && int.TryParse(args[0], out var count) && count > 0 ? count : throw new ArgumentException("frames takes a count");
                 for (var i = 1; i < frames; i++)
                     Frame();
                 break;
@@ -144,28 +125,21 @@ public static class Program
             default:
                 throw new ArgumentException($"unknown command {verb}");
         }
+        return "";
     }
 
-    static GameObject held => _held != null ? _held : throw new ArgumentException("nothing is held");
-    static GripEvents Events(GameObject item) => (item.transform.Find("GRIP")?.Find("Eder22_gripPoint") ?? item.transform.Find("Grip")).GetComponent<GripEvents>();
     static void Grip(GameObject item)
     {
+        if (_held != null)
+            grip.DetachEvent.Invoke();
         Engine.StartPending();
         _held = item;
-        Events(item).AttachedEvent.Invoke();
-    }
-    static void LetGo()
-    {
-        if (_held != null)
-            Events(_held).DetachEvent.Invoke();
-        _held = null;
+        grip.AttachedEvent.Invoke();
     }
     static Vector3 Point(string[] args)
     {
         var v = args.Select(a => float.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out var f) ? f : float.NaN).ToArray();
-        if (v.Length != 3 || v.Any(float.IsNaN))
-            throw new ArgumentException("expected a point: X Y Z");
-        return new Vector3(v[0], v[1], v[2]);
+        return v.Length == 3 && !v.Any(float.IsNaN) ? new Vector3(v[0], v[1], v[2]) : throw new ArgumentException("expected a point: X Y Z");
     }
     static void LoadScene()
     {
@@ -190,17 +164,14 @@ public static class Program
             var thruster = o.GetComponent<Thruster>();
             if (thruster != null)
                 text.Append($", facing {o.transform.forward}, force {thruster.force}, {(thruster.active ? "on" : "off")}, "
-                    + $"{(thruster.selected ? "selected" : "not selected")}, ghost {Shown(o.transform.Find("GhostThruster(Clone)"))}, "
-                    + $"FX {Shown(o.transform.Find("FX"))}, volume {thruster.thrusterSource.volume}, "
-                    + $"joined to {o.GetComponent<ConfigurableJoint>()?.connectedBody?.name ?? "nothing"}");
+                    + $"{(thruster.selected ? "" : "not ")}selected, ghost {Shown(o, "GhostThruster(Clone)")}, FX {Shown(o, "FX")}, "
+                    + $"volume {thruster.thrusterSource.volume}, joined to {o.GetComponent<ConfigurableJoint>()?.connectedBody?.name}");
             var body = o.GetComponent<Rigidbody>();
             if (body != null)
                 text.Append($", velocity {body.velocity}");
             text.AppendLine();
         }
-        foreach (var sound in Engine.played)
-            text.AppendLine($"sound: {sound.name}");
-        return text.ToString();
+        return text.ToString() + string.Concat(Engine.played.Select(s => $"sound: {s.name}\n"));
     }
-    static string Shown(Transform part) => part.gameObject.activeSelf ? "shown" : "hidden";
+    static string Shown(GameObject o, string part) => o.transform.Find(part).gameObject.activeSelf ? "shown" : "hidden";
 }

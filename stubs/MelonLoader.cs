@@ -23,17 +23,12 @@ namespace MelonLoader
     [AttributeUsage(AttributeTargets.Assembly)]
     public class MelonInfoAttribute : Attribute
     {
-        public Type SystemType { get; }
-        public string Name { get; }
-        public string Version { get; }
-        public string Author { get; }
+        public readonly Type SystemType;
+        public readonly string Name, Version, Author;
 
         public MelonInfoAttribute(Type type, string name, string version, string author, string downloadLink)
         {
-            SystemType = type;
-            Name = name;
-            Version = version;
-            Author = author;
+            (SystemType, Name, Version, Author) = (type, name, version, author);
         }
     }
 
@@ -42,7 +37,7 @@ namespace MelonLoader
 
     public class MelonPreferences_Entry
     {
-        public object BoxedValue { get; internal set; }
+        public object BoxedValue;
     }
 
     public class MelonPreferences_Category
@@ -52,7 +47,7 @@ namespace MelonLoader
         public MelonPreferences_Entry CreateEntry<T>(string name, T value) => _entries[name] = new MelonPreferences_Entry { BoxedValue = value };
     }
 
-    // The file holds "[Category]" lines, each followed by its "Entry = Type value" lines.
+    // The file holds "[Category]" lines, each followed by its "Entry: Type = value" lines.
     public static class MelonPreferences
     {
         static readonly Dictionary<string, MelonPreferences_Category> _categories = new Dictionary<string, MelonPreferences_Category>();
@@ -67,23 +62,19 @@ namespace MelonLoader
             if (!File.Exists(path))
                 return;
             MelonPreferences_Category category = null;
-            foreach (var line in File.ReadAllLines(path).Where(l => l.StartsWith("[") || l.Contains(" = ")))
+            foreach (var line in File.ReadAllLines(path).Select(l => l.Split(new[] { ": ", " = " }, StringSplitOptions.None)))
             {
-                if (line.StartsWith("["))
-                {
-                    category = CreateCategory(line.Trim('[', ']'));
-                    continue;
-                }
-                var entry = line.Split(new[] { " = " }, 2, StringSplitOptions.None);
-                var value = entry[1].Split(new[] { ' ' }, 2);
-                category.CreateEntry(entry[0], Convert.ChangeType(value[1], Type.GetType(value[0]), CultureInfo.InvariantCulture));
+                if (line.Length == 1)
+                    category = CreateCategory(line[0].Trim('[', ']'));
+                else
+                    category.CreateEntry(line[0], Convert.ChangeType(line[2], Type.GetType(line[1]), CultureInfo.InvariantCulture));
             }
         }
         public static void Save(string path)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
             File.WriteAllLines(path, _categories.SelectMany(c => new[] { $"[{c.Key}]" }.Concat(c.Value._entries.Select(e =>
-                $"{e.Key} = {e.Value.BoxedValue.GetType()} {Convert.ToString(e.Value.BoxedValue, CultureInfo.InvariantCulture)}"))));
+                $"{e.Key}: {e.Value.BoxedValue.GetType()} = {Convert.ToString(e.Value.BoxedValue, CultureInfo.InvariantCulture)}"))));
         }
     }
 }

@@ -2,7 +2,6 @@
 // spawnables and the spawn menu, the player's head, the sfx mixer, and the BoneMenu.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using StressLevelZero.Data;
 using StressLevelZero.Pool;
@@ -14,11 +13,10 @@ namespace ModThatIsNotMod
     public class Spawnable
     {
         public string title;
-        public GameObject prefab;
+        internal GameObject _prefab;
         internal readonly List<GameObject> _copies = new List<GameObject>();
     }
 
-    // The stand-in keeps neither the category, the pool mode and amount, nor the two flags.
     public static class CustomItems
     {
         public static readonly Dictionary<string, Spawnable> spawnables = new Dictionary<string, Spawnable>();
@@ -26,14 +24,14 @@ namespace ModThatIsNotMod
         public static Spawnable CreateSpawnableObject(GameObject prefab, string title, CategoryFilters category,
             PoolMode poolMode, int poolAmount, bool flagA, bool flagB)
         {
-            return spawnables[title] = new Spawnable { title = title, prefab = prefab };
+            return spawnables[title] = new Spawnable { title = title, _prefab = prefab };
         }
         public static GameObject SpawnFromPool(string title, Vector3 position, Quaternion rotation)
         {
             var spawnable = spawnables[title];
             var copy = spawnable._copies.FirstOrDefault(c => c != null && !c.activeSelf);
             if (copy == null)
-                spawnable._copies.Add(copy = UnityEngine.Object.Instantiate(spawnable.prefab));
+                spawnable._copies.Add(copy = UnityEngine.Object.Instantiate(spawnable._prefab));
             copy.transform.position = position;
             copy.transform.rotation = rotation;
             copy.SetActive(true);
@@ -67,16 +65,15 @@ namespace ModThatIsNotMod.Pooling
         public enum PoolMode { Return }
 
         public GameObject prefab;
-        public int size;
     }
 
     public static class SimplePoolManager
     {
         public static readonly Dictionary<string, SimplePool> pools = new Dictionary<string, SimplePool>();
 
-        public static SimplePool CreatePool(GameObject prefab, string name, int size, SimplePool.PoolMode mode)
+        public static void CreatePool(GameObject prefab, string name, int size, SimplePool.PoolMode mode)
         {
-            return pools[name] = new SimplePool { prefab = prefab, size = size };
+            pools[name] = new SimplePool { prefab = prefab };
         }
     }
 }
@@ -89,75 +86,31 @@ namespace ModThatIsNotMod.BoneMenu
 
         public static MenuCategory CreateCategory(string name, Color color)
         {
-            var category = new MenuCategory(name);
-            categories.Add(category);
-            return category;
+            categories.Add(new MenuCategory { name = name });
+            return categories.Last();
         }
     }
 
+    // The player uses an element (up or down): a float steps by its increment within its bounds, an enum
+    // to its next or previous value, a function runs. The stand-in keeps no colour and no last flag.
     public class MenuCategory
     {
-        public string name { get; }
-        public readonly List<MenuElement> elements = new List<MenuElement>();
+        public string name;
+        public readonly Dictionary<string, Action<bool>> elements = new Dictionary<string, Action<bool>>();
 
-        internal MenuCategory(string name)
-        {
-            this.name = name;
-        }
-
-        // The stand-in does not keep the last flag.
-        public MenuElement CreateFloatElement(string name, Color color, float startValue, Action<float> action,
+        public void CreateFloatElement(string name, Color color, float startValue, Action<float> action,
             float increment, float min, float max, bool flag)
         {
-            var value = startValue;
-            return Add(name, Text(value), up =>
-            {
-                value = Math.Min(Math.Max(value + (up ? increment : -increment), min), max);
-                action(value);
-                return Text(value);
-            });
+            elements[name] = up => action(startValue = Math.Min(Math.Max(startValue + (up ? increment : -increment), min), max));
         }
-        public MenuElement CreateEnumElement(string name, Color color, Enum startValue, Action<Enum> action)
+        public void CreateEnumElement(string name, Color color, Enum startValue, Action<Enum> action)
         {
-            var values = Enum.GetValues(startValue.GetType());
-            var index = Array.IndexOf(values, startValue);
-            return Add(name, startValue.ToString(), up =>
-            {
-                index = (index + (up ? 1 : values.Length - 1)) % values.Length;
-                action((Enum)values.GetValue(index));
-                return values.GetValue(index).ToString();
-            });
+            var values = Enum.GetValues(startValue.GetType()).Cast<Enum>().ToList();
+            elements[name] = up => action(startValue = values[(values.IndexOf(startValue) + (up ? 1 : values.Count - 1)) % values.Count]);
         }
-        public MenuElement CreateFunctionElement(string name, Color color, Action action) => Add(name, "", up =>
+        public void CreateFunctionElement(string name, Color color, Action action)
         {
-            action();
-            return "";
-        });
-
-        MenuElement Add(string name, string value, Func<bool, string> use)
-        {
-            var element = new MenuElement(name, value, use);
-            elements.Add(element);
-            return element;
+            elements[name] = up => action();
         }
-        static string Text(float value) => value.ToString(CultureInfo.InvariantCulture);
-    }
-
-    // The player uses an element: up steps a float or an enum up, else down; a function runs either way.
-    public class MenuElement
-    {
-        readonly Func<bool, string> _use;
-
-        public string name { get; }
-        public string value { get; private set; }
-
-        internal MenuElement(string name, string value, Func<bool, string> use)
-        {
-            this.name = name;
-            this.value = value;
-            _use = use;
-        }
-
-        public void Use(bool up) => value = _use(up);
     }
 }

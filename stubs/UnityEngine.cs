@@ -20,22 +20,12 @@ namespace UnityEngine
         public static readonly List<GameObject> scene = new List<GameObject>();
         public static readonly List<AudioSource> played = new List<AudioSource>();
 
-        public static void StartPending()
-        {
-            foreach (var behaviour in Live(scene).Where(b => !b._started))
-            {
-                behaviour._started = true;
-                Call(behaviour, "Start");
-            }
-        }
+        public static void StartPending() => Call(Live(scene), 2, "Start");
         public static void RunFrame()
         {
             StartPending();
-            foreach (var behaviour in Live(scene))
-            {
-                if (behaviour != null && behaviour.gameObject.activeInHierarchy)
-                    Call(behaviour, "Update");
-            }
+            foreach (var behaviour in Live(scene).Where(b => b != null && b.gameObject.activeInHierarchy))
+                Call(behaviour, "Update");
         }
         public static void UnloadScene()
         {
@@ -44,13 +34,14 @@ namespace UnityEngine
         }
 
         internal static List<MonoBehaviour> Live(IEnumerable<GameObject> objects) => objects
-            .Where(o => o._inScene && o.activeInHierarchy).SelectMany(o => o._components.OfType<MonoBehaviour>()).ToList();
-        internal static void Awake(GameObject root)
+            .Where(o => scene.Contains(o) && o.activeInHierarchy).SelectMany(o => o._components.OfType<MonoBehaviour>()).ToList();
+        internal static void Awake(GameObject root) => Call(Live(root.Tree()), 1, "Awake");
+        static void Call(IEnumerable<MonoBehaviour> behaviours, int stage, string method)
         {
-            foreach (var behaviour in Live(root.Tree()).Where(b => !b._awake))
+            foreach (var behaviour in behaviours.Where(b => b._stage < stage))
             {
-                behaviour._awake = true;
-                Call(behaviour, "Awake");
+                behaviour._stage = stage;
+                Call(behaviour, method);
             }
         }
         internal static void Call(MonoBehaviour behaviour, string method)
@@ -80,11 +71,7 @@ namespace UnityEngine
         {
             var copy = ((GameObject)(Object)original).Copy(parent);
             copy.name += "(Clone)";
-            foreach (var gameObject in copy.Tree())
-            {
-                gameObject._inScene = true;
-                Engine.scene.Add(gameObject);
-            }
+            Engine.scene.AddRange(copy.Tree());
             Engine.Awake(copy);
             return (T)(Object)copy;
         }
@@ -112,17 +99,13 @@ namespace UnityEngine
     public class GameObject : Object
     {
         internal readonly List<Component> _components = new List<Component>();
-        internal bool _inScene;
         bool _active = true;
 
-        public GameObject(string name) : this(name, true) { }
-        internal GameObject(string name, bool inScene)
+        public GameObject(string name)
         {
             this.name = name;
             AddComponent(typeof(Transform));
-            _inScene = inScene;
-            if (inScene)
-                Engine.scene.Add(this);
+            Engine.scene.Add(this);
         }
         GameObject() { }
 
@@ -142,8 +125,7 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         internal Component AddComponent(Type type)
         {
-            var component = (Component)(type.GetConstructor(Type.EmptyTypes) != null
-                ? Activator.CreateInstance(type) : Activator.CreateInstance(type, IntPtr.Zero));
+            var component = (Component)Activator.CreateInstance(type, type.GetConstructor(Type.EmptyTypes) == null ? new object[] { IntPtr.Zero } : null);
             component.gameObject = this;
             _components.Add(component);
             return component;
@@ -175,23 +157,13 @@ namespace UnityEngine
         internal override bool destroyed => _destroyed || gameObject._destroyed;
 
         public T GetComponent<T>() where T : Component => gameObject.GetComponent<T>();
-        public T GetComponentInParent<T>() where T : Component
-        {
-            for (var t = transform; t != null; t = t.parent)
-            {
-                var found = t.GetComponent<T>();
-                if (found != null)
-                    return found;
-            }
-            return null;
-        }
+        public T GetComponentInParent<T>() where T : Component => GetComponent<T>() ?? transform.parent?.GetComponentInParent<T>();
         internal virtual Component Clone() => (Component)MemberwiseClone();
     }
 
     public class MonoBehaviour : Component
     {
-        internal bool _awake;
-        internal bool _started;
+        internal int _stage;
 
         public MonoBehaviour() { }
         public MonoBehaviour(IntPtr ptr) { }
@@ -239,9 +211,7 @@ namespace UnityEngine
 
         public Vector3(float x, float y, float z)
         {
-            this.x = x;
-            this.y = y;
-            this.z = z;
+            (this.x, this.y, this.z) = (x, y, z);
         }
 
         public static Vector3 zero => new Vector3(0, 0, 0);
@@ -267,10 +237,7 @@ namespace UnityEngine
 
         public Quaternion(float x, float y, float z, float w)
         {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-            this.w = w;
+            (this.x, this.y, this.z, this.w) = (x, y, z, w);
         }
 
         public static Quaternion identity => new Quaternion(0, 0, 0, 1);
@@ -288,7 +255,7 @@ namespace UnityEngine
         }
         internal static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
-        // The rotation whose forward is the given one, turned about world up, then tilted: no roll.
+        // Turned about world up, then tilted: no roll.
         public static Quaternion LookRotation(Vector3 forward)
         {
             var f = forward.normalized;
@@ -317,7 +284,6 @@ namespace UnityEngine
 
     public static class Physics
     {
-        // The nearest sphere in front of the ray's origin, among the active ones of the scene.
         public static bool Raycast(Ray ray, out RaycastHit hit)
         {
             hit = default;
@@ -365,11 +331,7 @@ namespace UnityEngine
 
     public struct Color
     {
-        public float r, g, b;
-
-        public static Color white => new Color { r = 1, g = 1, b = 1 };
-        public static Color yellow => new Color { r = 1, g = 0.92f };
-        public static Color red => new Color { r = 1 };
+        public static Color white, yellow, red;
     }
 
     public static class Mathf
@@ -404,11 +366,11 @@ namespace UnityEngine
             foreach (var line in Encoding.UTF8.GetString(bytes).Split('\n').Where(l => l.Trim() != ""))
             {
                 int depth = (line.Length - line.TrimStart().Length) / 2;
-                var parts = line.Trim().Split(':');
-                var gameObject = new GameObject(parts[0], false);
-                foreach (var type in parts.Skip(1).SelectMany(p => p.Split(' ')).Where(t => t != ""))
+                var words = line.Split(new[] { ' ', ':', '\r' }, StringSplitOptions.RemoveEmptyEntries);
+                var gameObject = new GameObject(words[0]);
+                Engine.scene.Remove(gameObject);
+                foreach (var type in words.Skip(1))
                     gameObject.AddComponent(typeof(AssetBundle).Assembly.GetTypes().First(t => t.Name == type));
-
                 if (depth == 0)
                     bundle._assets[gameObject.name] = gameObject;
                 else
@@ -429,7 +391,6 @@ namespace UnityEngine.Audio
 
 namespace UnityEngine.Events
 {
-    // Il2Cpp's UnityAction, made from a managed Action by a cast.
     public class UnityAction
     {
         internal Action _action;
