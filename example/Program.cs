@@ -42,10 +42,10 @@ public static class Program
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         MelonPreferences.Load(PreferencesPath);
         var info = Assembly.Load("Thrusters").GetCustomAttribute<MelonInfoAttribute>();
-        _mod = (MelonMod)Activator.CreateInstance(info.SystemType);
+        _mod = (MelonMod)Activator.CreateInstance(info.systemType);
         _mod.OnApplicationStart();
         LoadScene();
-        return $"{info.Name} {info.Version} by {info.Author}\nspawnables: {string.Join(", ", CustomItems.spawnables.Keys)}; "
+        return $"{info.name} {info.version} by {info.author}\nspawnables: {string.Join(", ", CustomItems.spawnables.Keys)}; "
             + $"pools: {string.Join(", ", SimplePoolManager.pools.Keys)}\nspawn menu: {string.Join(", ", SpawnMenu.items.Select(i => i.title))}; "
             + $"menu {menu.name}: {string.Join(", ", menu.elements.Keys)}\n";
     }

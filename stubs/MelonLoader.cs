@@ -23,12 +23,12 @@ namespace MelonLoader
     [AttributeUsage(AttributeTargets.Assembly)]
     public class MelonInfoAttribute : Attribute
     {
-        public readonly Type SystemType;
-        public readonly string Name, Version, Author;
+        public readonly Type systemType;
+        public readonly string name, version, author;
 
         public MelonInfoAttribute(Type type, string name, string version, string author, string downloadLink)
         {
-            (SystemType, Name, Version, Author) = (type, name, version, author);
+            (systemType, this.name, this.version, this.author) = (type, name, version, author);
         }
     }
 
