@@ -16,7 +16,7 @@ namespace UnityEngine
     // The engine's side that the host drives: the scene, the frame loop and the sounds started.
     public static class Engine
     {
-        public const float deltaTime = 0.02f;
+        internal const float deltaTime = 0.02f;
         public static readonly List<GameObject> scene = new List<GameObject>();
         public static readonly List<AudioSource> played = new List<AudioSource>();
 
@@ -216,7 +216,7 @@ namespace UnityEngine
 
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 up => new Vector3(0, 1, 0);
-        public float magnitude => (float)Math.Sqrt(Dot(this, this));
+        internal float magnitude => (float)Math.Sqrt(Dot(this, this));
         internal Vector3 normalized => this * (1f / magnitude);
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
