@@ -24,7 +24,7 @@ namespace UnityEngine
         public static void RunFrame()
         {
             StartPending();
-            foreach (var behaviour in Live(scene).Where(b => b != null && b.gameObject.activeInHierarchy))
+            foreach (var behaviour in Live(scene).Where(b => b.gameObject.activeInHierarchy))
                 Call(behaviour, "Update");
         }
         public static void UnloadScene()
