@@ -112,9 +112,9 @@ public class JobTests
     [Fact]
     public void RemoverRemovesAndThePoolHandsItOutAgain()
     {
-        Do("prop 0 1 3", "spawn Thruster Spawner", "press", "mode", "press", "mode");
+        Do("prop 0 1 3", "spawn Thruster Spawner", "press", "mode", "press", "mode", "aim 0 1 -3", "press");
         var thruster = Assert.Single(thrusters);
-        Do("press");
+        Do("aim 0 1 3", "press");
         Assert.False(thruster.gameObject.activeSelf);
         Assert.Empty(mod.selectedThrusters.Concat(mod.activeThrusters));
         Assert.True(Played("GunSFX"));

@@ -235,6 +235,7 @@ namespace QUATATIX.Thrusters
                     return true;
                 }
             }
+            _lastThruster = null;
             return false;
         }
     }
