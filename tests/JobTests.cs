@@ -104,6 +104,8 @@ public class JobTests
         var thruster = AttachAndSelect();
         Assert.Equal(new[] { thruster }, mod.selectedThrusters);
         Assert.True(thruster.selected && Shown(thruster, "GhostThruster(Clone)") && Played("selectorAudio"));
+        Do("aim 0 1 -3");
+        Object.FindObjectsOfType<ThrusterSpawner>().Single().transform.rotation = Quaternion.identity;
         Do("press");
         Assert.Empty(mod.selectedThrusters);
         Assert.False(thruster.selected || Shown(thruster, "GhostThruster(Clone)"));

@@ -54,12 +54,13 @@ namespace QUATATIX.Thrusters
 
             return thruster;
         }
-        public bool CheckThruster()
+        public bool CheckThruster(out Thruster thruster)
         {
+            thruster = null;
             var ray = new Ray(_raycastStart.position, _raycastStart.forward);
             if (Physics.Raycast(ray, out var hit))
             {
-                var thruster = hit.collider.GetComponentInParent<Thruster>();
+                thruster = hit.collider.GetComponentInParent<Thruster>();
 
                 if (thruster != null)
                 {

@@ -145,9 +145,9 @@ namespace QUATATIX.Thrusters
                     AttachThruster();
                     break;
                 case SpawnerMode.Selector:
-                    if (_selector.CheckThruster())
+                    if (_selector.CheckThruster(out var thruster))
                     {
-                        _selector.SelectThruster(_lastThruster);
+                        _selector.SelectThruster(thruster);
                     }
                     break;
                 case SpawnerMode.Remover:
