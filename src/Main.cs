@@ -78,6 +78,7 @@ namespace QUATATIX.Thrusters
                 category = MelonPreferences.CreateCategory("Thrusters");
                 var thrForceEntry = category.CreateEntry("Thruster Force", thrusterForce);
             }
+            MelonPreferences.GetEntry("Thrusters", "Thruster Force").BoxedValue = thrusterForce;
         }
         #endregion
 
@@ -143,7 +144,7 @@ namespace QUATATIX.Thrusters
         {
             MenuCategory category = MenuManager.CreateCategory("Thrusters", Color.yellow);
 
-            category.CreateFloatElement("Thruster Force", Color.white, 0, value =>
+            category.CreateFloatElement("Thruster Force", Color.white, thrusterForce, value =>
             {
                 thrusterForce = value;
                 foreach (var thruster in selectedThrusters)

@@ -58,7 +58,8 @@ public class JobTests
     {
         var folder = Directory.CreateTempSubdirectory().FullName;
         Run(folder, "menu Thruster Force +\nmenu Thruster Force +");
-        Assert.Contains("force 200, off", Run(folder, "prop 0 1 3\nspawn Thruster Spawner\npress"));
+        Assert.Contains("Thruster Force 300", Run(folder, "menu Thruster Force +"));
+        Assert.Contains("force 300, off", Run(folder, "prop 0 1 3\nspawn Thruster Spawner\npress"));
     }
 
     static string Run(string folder, string input)
