@@ -116,7 +116,7 @@ namespace QUATATIX.Thrusters
             thrusterObject.AddComponent<Thruster>();
             thrusterSpawnerObject.AddComponent<ThrusterSpawner>();
             thrusterActivatorObject.AddComponent<ThrusterActivator>();
-            thrusterSelectorObject.gameObject.AddComponent<ThrusterSelector>();
+            thrusterSelectorObject.AddComponent<ThrusterSelector>();
         }
         void InitializeSpawnables()
         {

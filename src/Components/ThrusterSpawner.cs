@@ -49,7 +49,7 @@ namespace QUATATIX.Thrusters
             _modeSelectEvents = GRIP.Find("Selector_OnOff").GetComponent<StressLevelZero.Interaction.GripEvents>();
             _uiGroup = transform.Find("UI");
             _modeTextMesh = _uiGroup.Find("Text_GunMode").GetComponent<TextMesh>();
-            _gunSFX = transform.Find("GunSFX").GetComponent<AudioSource>(); ;
+            _gunSFX = transform.Find("GunSFX").GetComponent<AudioSource>();
             _ghostThruster = GameObject.Instantiate(Main.instance.ghostThrusterObject);
             _ghostThruster.hideFlags = HideFlags.DontUnloadUnusedAsset;
             _ghostThruster.SetActive(false);
@@ -163,7 +163,7 @@ namespace QUATATIX.Thrusters
             {
                 case SpawnerMode.Spawner:
                     _modeTextMesh.text = "Spawner";
-                    _ghostThruster.gameObject.SetActive(true);
+                    _ghostThruster.SetActive(true);
                     break;
                 case SpawnerMode.Selector:
                     _modeTextMesh.text = "Selector";
@@ -185,7 +185,7 @@ namespace QUATATIX.Thrusters
 
             var thruster = CustomItems.SpawnFromPool("Thruster", Vector3.zero, Quaternion.identity);
             thruster.transform.position = _point + (Vector3.up * -0.055f);
-            thruster.transform.rotation =  Quaternion.LookRotation(-_normal);
+            thruster.transform.rotation = Quaternion.LookRotation(-_normal);
 
             _gunSFX.Play();
             CustomItems.SpawnFromPool("Spawn Sparks", thruster.transform.position, thruster.transform.rotation);
@@ -193,7 +193,7 @@ namespace QUATATIX.Thrusters
             var joint = thruster.AddComponent<ConfigurableJoint>();
             SetupJoint(_lastRigidbody, joint);
 
-            var thrusterComp = thruster?.GetComponent<Thruster>();
+            var thrusterComp = thruster.GetComponent<Thruster>();
             thrusterComp.SetAttachmentJoint(joint);
 
             OnThrusterSpawned?.Invoke(thrusterComp);
@@ -229,7 +229,7 @@ namespace QUATATIX.Thrusters
                 if (hit.rigidbody != null && hit.rigidbody != GetComponent<Rigidbody>())
                 {
                     _lastRigidbody = hit.rigidbody;
-                    _lastThruster = hit.rigidbody?.GetComponentInParent<Thruster>();
+                    _lastThruster = hit.rigidbody.GetComponentInParent<Thruster>();
                     _normal = hit.normal;
                     _point = hit.point;
                     return true;
