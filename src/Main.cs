@@ -76,7 +76,7 @@ namespace QUATATIX.Thrusters
             if (MelonPreferences.GetCategory("Thrusters") == null)
             {
                 category = MelonPreferences.CreateCategory("Thrusters");
-                var thrForceEntry = category.CreateEntry("Thruster Force", thrusterForce);
+                category.CreateEntry("Thruster Force", thrusterForce);
             }
             MelonPreferences.GetEntry("Thrusters", "Thruster Force").BoxedValue = thrusterForce;
         }
@@ -158,9 +158,9 @@ namespace QUATATIX.Thrusters
 
             category.CreateFunctionElement("Delete All Thrusters", Color.red, () =>
             {
-                foreach (var _ in UnityEngine.Object.FindObjectsOfType<Thruster>())
+                foreach (var thruster in UnityEngine.Object.FindObjectsOfType<Thruster>())
                 {
-                    (_.gameObject).SetActive(false);
+                    thruster.gameObject.SetActive(false);
                 }
             });
         }

@@ -41,12 +41,12 @@ namespace QUATATIX.Thrusters
 
         void Awake()
         {
-            Transform GRIP = transform.Find("GRIP");
-            Transform gripPoint = GRIP.Find("Eder22_gripPoint");
+            Transform grip = transform.Find("GRIP");
+            Transform gripPoint = grip.Find("Eder22_gripPoint");
             _selector = transform.Find("ThrusterSelector").GetComponent<ThrusterSelector>();
             _events = gripPoint.GetComponent<StressLevelZero.Interaction.GripEvents>();
             _raycastStart = transform.Find("RaycastPoint");
-            _modeSelectEvents = GRIP.Find("Selector_OnOff").GetComponent<StressLevelZero.Interaction.GripEvents>();
+            _modeSelectEvents = grip.Find("Selector_OnOff").GetComponent<StressLevelZero.Interaction.GripEvents>();
             _uiGroup = transform.Find("UI");
             _modeTextMesh = _uiGroup.Find("Text_GunMode").GetComponent<TextMesh>();
             _gunSFX = transform.Find("GunSFX").GetComponent<AudioSource>();
