@@ -1,4 +1,4 @@
-// One test a job of ../shared/GAPS.md, played through the example host on a mod started once; then
+// One test a job of the mod, played through the example host on a mod started once; then
 // the rules that the jobs rest on. Each test begins on a new scene with no thruster.
 using System.Diagnostics;
 using System.IO;
